@@ -354,6 +354,7 @@ namespace NGUDIParsingCodec
                 var commonFormats = LoadUDICommonFormats(versionNode);
 
                 // Load Features
+                _isDateFormattingSupported = _isDateSeperatorsSupported = _isGRAIFormattingSupported = _isMeasureFormattingSupported = _isCurrentFormattingSupported = false;
                 foreach (var featureNode in versionNode.SelectNodes("Supported-Features/Feature"))
                 {
                     switch (((XmlNode)featureNode).Attributes["name"].InnerText.ToUpper())
@@ -693,7 +694,7 @@ namespace NGUDIParsingCodec
                             var fieldValue = fieldNode.Attributes["value"] != null ? fieldNode.Attributes["value"].InnerText.Trim() : "";
                             var fieldFsValue = fieldNode.Attributes["fs-value"] != null ? fieldNode.Attributes["fs-value"].InnerText.Trim() : "";
 
-                            var category = Convert.ToInt32(fieldType) == 0 ? GlobalEnumerations.UDIFieldCategories.FIELD : GlobalEnumerations.UDIFieldCategories.FORMAT_MODIFIER;
+                            var category = fieldType == "" || Convert.ToInt32(fieldType) == 0 ? GlobalEnumerations.UDIFieldCategories.FIELD : GlobalEnumerations.UDIFieldCategories.FORMAT_MODIFIER;
                             UDIParsingField udiFormatModifier = null;
                             UDIParsingField udiFormatModifierSeperator = null;
                             UDIPauseSeperator udiPauseSeperator = null;

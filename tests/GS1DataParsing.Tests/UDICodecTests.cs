@@ -86,6 +86,22 @@ namespace GS1DataParsing.Tests
         }
 
         [Fact]
+        public void LoadUDIDataSetVersions_TakesFeaturesAndFieldTypesFromThisDataSet()
+        {
+            // a data set without date formatting, loaded after one with it, and a field without a type
+            UDICodec.LoadUDIDataSetVersions(CodecFile);
+            typeof(UDICodec).GetField("_isUDIDataSetLoaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            var file = Path.Combine(Path.GetTempPath(), "UDICodecWithoutDateFormatting.xml");
+            File.WriteAllText(file, File.ReadAllText(CodecFile).Replace("<Feature name=\"DATE_FORMATTING\" />", "")
+                                                               .Replace("type=\"0\" value=\"01\"", "value=\"01\""));
+
+            var data = UDICodec.LoadUDIDataSetVersions(file).Values.Single();
+            var gs1 = data.UDIStandards.Single(std => std.Name == "GS1");
+            Assert.Null(Field(gs1, "AI17").FormatModifier);
+            Assert.Equal(GlobalEnumerations.UDIFieldCategories.FIELD, Field(gs1, "AI01").Category);
+        }
+
+        [Fact]
         public void LoadUDIDataSetVersions_MissingFileGivesNull()
         {
             Assert.Null(UDICodec.LoadUDIDataSetVersions(Path.Combine(AppContext.BaseDirectory, "Missing.xml")));
