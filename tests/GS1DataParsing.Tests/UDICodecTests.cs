@@ -18,6 +18,11 @@ namespace GS1DataParsing.Tests
 
         public UDICodecTests()
         {
+            ForgetLoadedDataSet();
+        }
+
+        private static void ForgetLoadedDataSet()
+        {
             typeof(UDICodec).GetField("_isUDIDataSetLoaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
         }
 
@@ -90,7 +95,7 @@ namespace GS1DataParsing.Tests
         {
             // a data set without date formatting, loaded after one with it, and a field without a type
             UDICodec.LoadUDIDataSetVersions(CodecFile);
-            typeof(UDICodec).GetField("_isUDIDataSetLoaded", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, false);
+            ForgetLoadedDataSet();
             var file = Path.Combine(Path.GetTempPath(), "UDICodecWithoutDateFormatting.xml");
             File.WriteAllText(file, File.ReadAllText(CodecFile).Replace("<Feature name=\"DATE_FORMATTING\" />", "")
                                                                .Replace("type=\"0\" value=\"01\"", "value=\"01\""));
