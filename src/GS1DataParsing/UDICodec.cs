@@ -59,7 +59,7 @@ namespace NGUDIParsingCodec
         /// <summary>
         /// Indicates whether Currency-Formatting feature is supported by current UDI Version
         /// </summary>
-        private static bool _isCurrentFormattingSupported = false;
+        private static bool _isCurrencyFormattingSupported = false;
 
         #region Default Modifiers
 
@@ -354,7 +354,7 @@ namespace NGUDIParsingCodec
                 var commonFormats = LoadUDICommonFormats(versionNode);
 
                 // Load Features
-                _isDateFormattingSupported = _isDateSeperatorsSupported = _isGRAIFormattingSupported = _isMeasureFormattingSupported = _isCurrentFormattingSupported = false;
+                _isDateFormattingSupported = _isDateSeperatorsSupported = _isGRAIFormattingSupported = _isMeasureFormattingSupported = _isCurrencyFormattingSupported = false;
                 foreach (var featureNode in versionNode.SelectNodes("Supported-Features/Feature"))
                 {
                     switch (((XmlNode)featureNode).Attributes["name"].InnerText.ToUpper())
@@ -386,7 +386,7 @@ namespace NGUDIParsingCodec
                         case "CURRENCY_FORMATTING":
                             if (commonFormats.CurrencyFormats != null && commonFormats.CurrencyFormats.Count > 0)
                             {
-                                _isCurrentFormattingSupported = true;
+                                _isCurrencyFormattingSupported = true;
                             }
                             break;
                     }
@@ -394,7 +394,7 @@ namespace NGUDIParsingCodec
 
                 var udiStandards = LoadUDIStandards(versionNode, commonFormats);
                 return new UDIParsingGlobalData(versionInfo, globalSettings, commonFormats, udiStandards, _isDateFormattingSupported,
-                                                _isDateSeperatorsSupported, _isGRAIFormattingSupported, _isMeasureFormattingSupported, _isCurrentFormattingSupported);
+                                                _isDateSeperatorsSupported, _isGRAIFormattingSupported, _isMeasureFormattingSupported, _isCurrencyFormattingSupported);
             }
             catch (Exception ex)
             {
@@ -722,7 +722,7 @@ namespace NGUDIParsingCodec
                                     }
                                     break;
                                 case "5": //CURRENCY
-                                    if (_isCurrentFormattingSupported)
+                                    if (_isCurrencyFormattingSupported)
                                     {
                                         udiFormatModifier = _defaultCurrencyFormatModifier;
                                         udiFormatModifierSeperator = null;
