@@ -259,8 +259,8 @@ namespace NGUDIParsingCodec
             if (memoryUsed > 1)
             {
                 udiPraCat.TotalMemoryUsed = memoryUsed;
-                var x = udiPraCat.Memory - memoryUsed;
-                if (x >= 0)
+                var memoryLeft = udiPraCat.Memory - memoryUsed;
+                if (memoryLeft >= 0)
                 {
                     udiPraCat.MemoryUtilized = memoryUsed;
                 }
@@ -439,8 +439,8 @@ namespace NGUDIParsingCodec
                     sessionTimeRanges.Add(new UDISessionTimeRange(index, min, max, increment));
                 }
 
-                var min2 = Convert.ToDouble(versionNode.SelectSingleNode("Global-Settings/ParsingSessionTimeout/MinValue").InnerText);
-                var max2 = Convert.ToDouble(versionNode.SelectSingleNode("Global-Settings/ParsingSessionTimeout/MaxValue").InnerText);
+                var minTimeout = Convert.ToDouble(versionNode.SelectSingleNode("Global-Settings/ParsingSessionTimeout/MinValue").InnerText);
+                var maxTimeout = Convert.ToDouble(versionNode.SelectSingleNode("Global-Settings/ParsingSessionTimeout/MaxValue").InnerText);
                 var def = Convert.ToDouble(versionNode.SelectSingleNode("Global-Settings/ParsingSessionTimeout/DefaultValue").InnerText);
                 var helpTextKey = versionNode.SelectSingleNode("Global-Settings/ParsingSessionTimeout/HelpDialogHeading").Attributes["text-id"].InnerText;
                 var helpDescKey = versionNode.SelectSingleNode("Global-Settings/ParsingSessionTimeout/HelpDialogDesc").Attributes["text-id"].InnerText;
@@ -455,7 +455,7 @@ namespace NGUDIParsingCodec
                     helpDesc = versionNode.SelectSingleNode("Global-Settings/ParsingSessionTimeout/HelpDialogDesc").InnerText;
                 }
 
-                return new UDISessionTimeout(min2, max2, def, sessionTimeRanges, helpText, helpDesc);
+                return new UDISessionTimeout(minTimeout, maxTimeout, def, sessionTimeRanges, helpText, helpDesc);
             }
             catch (Exception ex)
             {
@@ -469,8 +469,8 @@ namespace NGUDIParsingCodec
             try
             {
                 //Create ParsingPrioritizationTime Settings e.g. min, max, default, message etc
-                var min2 = Convert.ToInt32(versionNode.SelectSingleNode("Global-Settings/ParsingPrioritizationTime/MinValue").InnerText);
-                var max2 = Convert.ToInt32(versionNode.SelectSingleNode("Global-Settings/ParsingPrioritizationTime/MaxValue").InnerText);
+                var min = Convert.ToInt32(versionNode.SelectSingleNode("Global-Settings/ParsingPrioritizationTime/MinValue").InnerText);
+                var max = Convert.ToInt32(versionNode.SelectSingleNode("Global-Settings/ParsingPrioritizationTime/MaxValue").InnerText);
                 var def = Convert.ToInt32(versionNode.SelectSingleNode("Global-Settings/ParsingPrioritizationTime/DefaultValue").InnerText);
                 var inc = Convert.ToInt32(versionNode.SelectSingleNode("Global-Settings/ParsingPrioritizationTime/Increment").InnerText);
                 var helpTextKey = versionNode.SelectSingleNode("Global-Settings/ParsingPrioritizationTime/HelpDialogHeading").Attributes["text-id"].InnerText;
@@ -486,7 +486,7 @@ namespace NGUDIParsingCodec
                     helpDesc = versionNode.SelectSingleNode("Global-Settings/ParsingPrioritizationTime/HelpDialogDesc").InnerText;
                 }
 
-                return new UDIPrioritizationTime(min2, max2, def, inc, helpText, helpDesc);
+                return new UDIPrioritizationTime(min, max, def, inc, helpText, helpDesc);
             }
             catch (Exception ex)
             {
@@ -516,14 +516,14 @@ namespace NGUDIParsingCodec
 
                 //e.g. AI Field Parenthesis, 
                 var parenthesis = Convert.ToBoolean(versionNode.SelectSingleNode("Global-Settings/AIField-Parenthesis/DefaultValue").InnerText);
-                numberHelpKey = versionNode.SelectSingleNode("Global-Settings/AIField-Parenthesis/HelpDialogHeading").Attributes["text-id"].InnerText;
-                numberDescKey = versionNode.SelectSingleNode("Global-Settings/AIField-Parenthesis/HelpDialogDesc").Attributes["text-id"].InnerText;
-                var parenthesisHelpText = UDICodecRes.ResourceManager.GetString("K_" + numberHelpKey);
+                var parenthesisHelpKey = versionNode.SelectSingleNode("Global-Settings/AIField-Parenthesis/HelpDialogHeading").Attributes["text-id"].InnerText;
+                var parenthesisDescKey = versionNode.SelectSingleNode("Global-Settings/AIField-Parenthesis/HelpDialogDesc").Attributes["text-id"].InnerText;
+                var parenthesisHelpText = UDICodecRes.ResourceManager.GetString("K_" + parenthesisHelpKey);
                 if (string.IsNullOrEmpty(parenthesisHelpText))
                 {
                     parenthesisHelpText = versionNode.SelectSingleNode("Global-Settings/AIField-Parenthesis/HelpDialogHeading").InnerText;
                 }
-                var parenthesisHelpDesc = UDICodecRes.ResourceManager.GetString("K_" + numberDescKey);
+                var parenthesisHelpDesc = UDICodecRes.ResourceManager.GetString("K_" + parenthesisDescKey);
                 if (string.IsNullOrEmpty(parenthesisHelpDesc))
                 {
                     parenthesisHelpDesc = versionNode.SelectSingleNode("Global-Settings/AIField-Parenthesis/HelpDialogDesc").InnerText;
