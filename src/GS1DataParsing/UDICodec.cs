@@ -1,5 +1,3 @@
-using System.Linq.Expressions;
-
 namespace NGUDIParsingCodec
 {
     using FlexiScriptBuilder;
@@ -122,7 +120,6 @@ namespace NGUDIParsingCodec
                 }
                 else
                 {
-                    udiBuffer = string.Empty;
                     udiBuffer = GetHexBufferFromByteArry(tokenizedBuffer);
                     Trace.WriteLine("Tokenize FlexiScript SUCCESS.");
                 }
@@ -183,8 +180,7 @@ namespace NGUDIParsingCodec
             }
             else
             {
-                byte[] buffer = new byte[0];
-                buffer = GetByteArryFromHexBuffer(hexstring);
+                var buffer = GetByteArryFromHexBuffer(hexstring);
                 return Encoding.UTF8.GetString(buffer);
             }
         }
@@ -355,9 +351,9 @@ namespace NGUDIParsingCodec
 
                 // Load Features
                 _isDateFormattingSupported = _isDateSeperatorsSupported = _isGRAIFormattingSupported = _isMeasureFormattingSupported = _isCurrencyFormattingSupported = false;
-                foreach (var featureNode in versionNode.SelectNodes("Supported-Features/Feature"))
+                foreach (XmlNode featureNode in versionNode.SelectNodes("Supported-Features/Feature"))
                 {
-                    switch (((XmlNode)featureNode).Attributes["name"].InnerText.ToUpper())
+                    switch (featureNode.Attributes["name"].InnerText.ToUpper())
                     {
                         case "DATE_FORMATTING":
                             if (commonFormats.DateFormats != null && commonFormats.DateFormats.Count > 0)
@@ -797,10 +793,8 @@ namespace NGUDIParsingCodec
         {
             try
             {
-                var udiFields = new ObservableCollection<UDIParsingField>();
-
                 //Create UDI Seperators
-                udiFields = LoadList(versionNode, "SeperatorFields/Group", GlobalEnumerations.UDIFieldCategories.SEPERATOR);
+                var udiFields = LoadList(versionNode, "SeperatorFields/Group", GlobalEnumerations.UDIFieldCategories.SEPERATOR);
 
                 //Create Pause Seperator
                 var min = Convert.ToInt32(versionNode.SelectSingleNode("PauseSettings/MinValue").InnerText);
@@ -828,10 +822,8 @@ namespace NGUDIParsingCodec
         {
             try
             {
-                var udiFields = new ObservableCollection<UDIParsingField>();
-
                 //Create UDI Date Formats
-                udiFields = LoadList(versionNode, "DateFormats/Group", GlobalEnumerations.UDIFieldCategories.FORMAT_MODIFIER);
+                var udiFields = LoadList(versionNode, "DateFormats/Group", GlobalEnumerations.UDIFieldCategories.FORMAT_MODIFIER);
 
                 //Extract Default value for field
                 var modifierDefaultValueNode = versionNode.SelectSingleNode("DateFormats/DefaultValue");
@@ -860,10 +852,8 @@ namespace NGUDIParsingCodec
         {
             try
             {
-                var udiFields = new ObservableCollection<UDIParsingField>();
-
                 //Create UDI Date Seperators
-                udiFields = LoadList(versionNode, "DateSeperators/Group", GlobalEnumerations.UDIFieldCategories.FORMAT_MODIFIER);
+                var udiFields = LoadList(versionNode, "DateSeperators/Group", GlobalEnumerations.UDIFieldCategories.FORMAT_MODIFIER);
 
                 //Extract Default value for seperator
                 var modifierDefaultValueNode = versionNode.SelectSingleNode("DateSeperators/DefaultValue");
@@ -892,10 +882,8 @@ namespace NGUDIParsingCodec
         {
             try
             {
-                var udiFields = new ObservableCollection<UDIParsingField>();
-
                 // Create UDI GRAI Formats
-                udiFields = LoadList(versionNode, "GRAIFormats/Group", GlobalEnumerations.UDIFieldCategories.FORMAT_MODIFIER);
+                var udiFields = LoadList(versionNode, "GRAIFormats/Group", GlobalEnumerations.UDIFieldCategories.FORMAT_MODIFIER);
 
                 // Extract Default value for field
                 var modifierDefaultValueNode = versionNode.SelectSingleNode("GRAIFormats/DefaultValue");
@@ -924,10 +912,8 @@ namespace NGUDIParsingCodec
         {
             try
             {
-                var udiFields = new ObservableCollection<UDIParsingField>();
-
                 //Create UDI GRAI Seperators
-                udiFields = LoadList(versionNode, "GRAISeperators/Group", GlobalEnumerations.UDIFieldCategories.FORMAT_MODIFIER);
+                var udiFields = LoadList(versionNode, "GRAISeperators/Group", GlobalEnumerations.UDIFieldCategories.FORMAT_MODIFIER);
 
                 //Extract Default value for seperator
                 var modifierDefaultValueNode = versionNode.SelectSingleNode("GRAISeperators/DefaultValue");
@@ -955,10 +941,8 @@ namespace NGUDIParsingCodec
         {
             try
             {
-                var udiFields = new ObservableCollection<UDIParsingField>();
-
                 //Create UDI Measure Formats
-                udiFields = LoadList(versionNode, "Measures-DecimalPointOptions/Group", GlobalEnumerations.UDIFieldCategories.FORMAT_MODIFIER);
+                var udiFields = LoadList(versionNode, "Measures-DecimalPointOptions/Group", GlobalEnumerations.UDIFieldCategories.FORMAT_MODIFIER);
 
                 //Extract Default value for field
                 var modifierDefaultValueNode = versionNode.SelectSingleNode("Measures-DecimalPointOptions/DefaultValue");
@@ -987,10 +971,8 @@ namespace NGUDIParsingCodec
         {
             try
             {
-                var udiFields = new ObservableCollection<UDIParsingField>();
-
                 //Create UDI Currency Formats
-                udiFields = LoadList(versionNode, "Currency-DecimalPointOptions/Group", GlobalEnumerations.UDIFieldCategories.FORMAT_MODIFIER);
+                var udiFields = LoadList(versionNode, "Currency-DecimalPointOptions/Group", GlobalEnumerations.UDIFieldCategories.FORMAT_MODIFIER);
 
                 //Extract Default value for field
                 var modifierDefaultValueNode = versionNode.SelectSingleNode("Currency-DecimalPointOptions/DefaultValue");
