@@ -10,7 +10,7 @@ using Xunit;
 namespace GS1DataParsing.Tests
 {
     /// <summary>
-    /// The jobs of UDICodec on the shipped UDICodec.xml. Each test loads the data set afresh.
+    /// UDICodec on the shipped UDICodec.xml. Each test loads the data set afresh.
     /// </summary>
     public class UDICodecTests
     {
